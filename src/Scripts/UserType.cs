@@ -1,0 +1,6 @@
+public enum UserType
+{
+    Standard, // a participant: a client that has just connected is one
+    Mod,
+    System
+}
