@@ -47,9 +47,9 @@ public class HostTests : HostTest
     [Fact]
     public void AChatLandsInHistoryDatabaseAndClientLog()
     {
-        Run("connect alice", "wait 0.1", "say alice hello");
+        Run("connect alice", "say alice hello");
         var entry = State.chatLogHistory.Single();
-        Assert.True(entry.timestamp > 0);
+        Assert.InRange(entry.timestamp, Time.time - 1, Time.time);
         Assert.Same(entry, State.chatLog.Single());
         Assert.Equal(new[] { "alice|0|0|0|0|hello" }, Rows(State.sessionID));
     }
