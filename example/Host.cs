@@ -109,7 +109,7 @@ public class Host
         foreach (var method in typeof(GameStateInterface).GetMethods().Where(m => m.Name == name).OrderByDescending(m => m.GetParameters().Length))
         {
             var parameters = method.GetParameters();
-            var words = rest == "" ? new string[0] : rest.Split(' ', parameters.Length);
+            var words = rest == "" ? new string[0] : rest.Split(' ', Math.Max(1, parameters.Length));
             object[] args;
             try
             {

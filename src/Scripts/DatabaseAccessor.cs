@@ -7,11 +7,16 @@ public class DatabaseAccessor : MonoBehaviour
 {
     public string databasePath = "hyperchat.db";
 
+    private void Start()
+    {
+        using var connection = Open();
+        Execute(connection, "CREATE TABLE IF NOT EXISTS chat_entries (session_id TEXT, room INTEGER, topic INTEGER, round INTEGER, timestamp REAL, username TEXT, user_type TEXT, mod_only INTEGER, message TEXT)");
+    }
+
     private SqliteConnection Open()
     {
         var connection = new SqliteConnection($"Data Source={databasePath}");
         connection.Open();
-        Execute(connection, "CREATE TABLE IF NOT EXISTS chat_entries (session_id TEXT, room INTEGER, topic INTEGER, round INTEGER, timestamp REAL, username TEXT, user_type TEXT, mod_only INTEGER, message TEXT)");
         return connection;
     }
 
